@@ -67,7 +67,7 @@ using Microsoft.VisualBasic;
                     if (Convert.ToInt32(ViewState["VisitID"]) == 0)
                     {
                         string currVisitID = Functions.GetCookieValue(Request, "rplp_c_v_ID");
-                        if ((currVisitID == System.String.Empty))
+                        if (!int.TryParse(currVisitID, out _))
                         {
                             Session["VisitID"] = 0;
                             ViewState["VisitID"] = 0;
@@ -76,6 +76,7 @@ using Microsoft.VisualBasic;
                         else
                         {
                             Session["VisitID"] = currVisitID;
+                            Session["CookieVisitID"] = currVisitID;
                             ViewState["VisitID"] = currVisitID;
                             hVisitID.Value = currVisitID;
                         }
@@ -144,12 +145,16 @@ using Microsoft.VisualBasic;
 
                     if (oContact.Rows.Count > 0)
                     {
-                        lblName.Text = HttpUtility.HtmlEncode(oContact.Rows[0]["Fname"].ToString() + " " + oContact.Rows[0]["Lname"].ToString());
-                        lblAddress.Text = HttpUtility.HtmlEncode(oContact.Rows[0]["Address1"].ToString());
-                        lblCounty.Text = HttpUtility.HtmlEncode(oContact.Rows[0]["County"].ToString());
-                        lblCity.Text = HttpUtility.HtmlEncode(oContact.Rows[0]["City"].ToString());
-                        lblZip.Text = HttpUtility.HtmlEncode(oContact.Rows[0]["Zip"].ToString());
-                        lblShowEmail.Text = HttpUtility.HtmlEncode(oContact.Rows[0]["Email"].ToString());
+                        // The plain cookie proves no ownership of its visit, so that visit's contact is not shown.
+                        if (ViewState["VisitID"].ToString() != Convert.ToString(Session["CookieVisitID"]))
+                        {
+                            lblName.Text = HttpUtility.HtmlEncode(oContact.Rows[0]["Fname"].ToString() + " " + oContact.Rows[0]["Lname"].ToString());
+                            lblAddress.Text = HttpUtility.HtmlEncode(oContact.Rows[0]["Address1"].ToString());
+                            lblCounty.Text = HttpUtility.HtmlEncode(oContact.Rows[0]["County"].ToString());
+                            lblCity.Text = HttpUtility.HtmlEncode(oContact.Rows[0]["City"].ToString());
+                            lblZip.Text = HttpUtility.HtmlEncode(oContact.Rows[0]["Zip"].ToString());
+                            lblShowEmail.Text = HttpUtility.HtmlEncode(oContact.Rows[0]["Email"].ToString());
+                        }
 
                         if (Request.QueryString["oid"] != null)
                         {

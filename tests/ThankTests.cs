@@ -106,10 +106,17 @@ public class ThankTests
     }
 
     [Fact]
-    public void VisitFallsBackToZeroForABrokenVidAndToTheCookieWithoutVid()
+    public void VisitFallsBackToZeroForABrokenVidAndToTheCookieWithoutVidWhoseContactStaysHidden()
     {
         Assert.Contains("name=\"hVisitID\" value=\"0\"", Page("vid=broken&tm=1"));
-        Assert.Contains("name=\"hVisitID\" value=\"4321\"", Page("tm=1", "rplp_c_v_ID=4321"));
+        long visit = Order("")[0];
+        var response = Get("tm=1", null, $"rplp_c_v_ID={visit}");
+        string session = response.Headers.GetValues("Set-Cookie").Single(c => c.StartsWith("ASP.NET_SessionId=")).Split(';')[0];
+        foreach (string page in new[] { response.Content.ReadAsStringAsync().Result, Page("tm=1", session) })
+        {
+            Assert.Contains($"name=\"hVisitID\" value=\"{visit}\"", page);
+            Assert.DoesNotContain("Ann Lee", page);
+        }
     }
 
     [Fact]
