@@ -89,7 +89,7 @@ using Microsoft.VisualBasic;
                 string msID = "";
                 if (Request.QueryString["msid"] != null)
                 {
-                    msID = Request.QueryString["msid"].ToString();
+                    msID = Request.QueryString["msid"];
                 }
 
                 try
@@ -110,19 +110,16 @@ using Microsoft.VisualBasic;
 
                         if (Information.IsNumeric(ViewState["iOrderID"]))
                         {
-                            System.Data.DataTable dtOrders = new System.Data.DataTable();
-                            dtOrders = Functions.GetOrderInfo(Convert.ToInt32(ViewState["iOrderID"]));
+                            DataTable dtOrders = Functions.GetOrderInfo(Convert.ToInt32(ViewState["iOrderID"]));
 
                             if (dtOrders.Rows.Count > 0)
                             {
-                                System.Data.DataTable dtBillingInfo = new System.Data.DataTable();
-                                dtBillingInfo = Functions.GetBillingInfoByVisit(Convert.ToInt32(ViewState["VisitID"]));
+                                DataTable dtBillingInfo = Functions.GetBillingInfoByVisit(Convert.ToInt32(ViewState["VisitID"]));
 
                                 if (dtBillingInfo.Rows.Count > 0)
                                 {
-                                    string sOrderLogID = null;
                                     EncryptionRC4 oEncryptionRC4 = new EncryptionRC4();
-                                    sOrderLogID = oEncryptionRC4.Decrypt(dtBillingInfo.Rows[0]["UserIDKey"].ToString(), oEncryptionRC4.EncKey);
+                                    string sOrderLogID = oEncryptionRC4.Decrypt(dtBillingInfo.Rows[0]["UserIDKey"].ToString(), oEncryptionRC4.EncKey);
                                 }
 
                                 Functions.DisableDropOffCookie(Response);
@@ -140,8 +137,7 @@ using Microsoft.VisualBasic;
                         ViewState["extOrderID"] = oEncryption64.Decrypt(sSaleid, "#!$z73@*");
                     }
 
-                    System.Data.DataTable oContact = new System.Data.DataTable();
-                    oContact = Functions.GetContactByVisit(Convert.ToInt32(ViewState["VisitID"]));
+                    DataTable oContact = Functions.GetContactByVisit(Convert.ToInt32(ViewState["VisitID"]));
 
                     if (oContact.Rows.Count > 0)
                     {
@@ -163,8 +159,7 @@ using Microsoft.VisualBasic;
 
                             if (!string.IsNullOrEmpty(strOrderID))
                             {
-                                System.Data.DataTable oOrders = new System.Data.DataTable();
-                                oOrders = Functions.GetOrderInfo(Convert.ToInt32(strOrderID));
+                                DataTable oOrders = Functions.GetOrderInfo(Convert.ToInt32(strOrderID));
 
                                 if (oOrders.Rows.Count > 0)
                                 {
@@ -217,15 +212,13 @@ using Microsoft.VisualBasic;
 
                 //Getting data for pixel
 
-                System.Data.DataTable oVisits = new System.Data.DataTable();
-
                 if (ViewState["VisitID"].ToString() != "0")
                 {
-                    oVisits = Functions.GetVisitInfo(Convert.ToInt32(ViewState["VisitID"]));
+                    DataTable oVisits = Functions.GetVisitInfo(Convert.ToInt32(ViewState["VisitID"]));
 
                     if ((oVisits.Rows.Count > 0) && (!string.IsNullOrEmpty(oVisits.Rows[0]["PID"].ToString())))
                     {
-                        if (Functions.IsTestMode(Request) == true)
+                        if (Functions.IsTestMode(Request))
                         {
                             if ((Request.QueryString["tm"].ToLower() == "pixel"))
                             {
