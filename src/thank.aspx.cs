@@ -12,13 +12,6 @@ using Microsoft.VisualBasic;
     public partial class Thank : System.Web.UI.Page, IRequiresSessionState
         {
         public int iPageID = 200;
-        protected HttpApplication ApplicationInstance
-        {
-            get
-            {
-                return this.Context.ApplicationInstance;
-            }
-        }
         protected void Page_Load(object sender, EventArgs e)
         {
             if (!(Page.IsPostBack))
