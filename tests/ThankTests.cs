@@ -7,7 +7,7 @@ using System.Text;
 using MySqlConnector;
 using Xunit;
 
-// The jobs of the thank-you page, requested over HTTP from the site that ./start serves, with rows of their own.
+// Tests of the thank-you page, requested over HTTP from the site that ./start serves, with rows of their own.
 public class ThankTests
 {
     const string Site = "http://127.0.0.1:8080/";
